@@ -1,0 +1,45 @@
+// Stand-in for the scripts' runtime (UnityScript.Lang): the dynamic Array and the helpers that the
+// converted scripts call.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityScript.Lang
+{
+    public class Array : IEnumerable
+    {
+        readonly List<object> items = new List<object>();
+        public Array() { }
+        public Array(params object[] items) { this.items.AddRange(items); }
+        public int length => items.Count;
+        public object this[int index] { get => items[index]; set => items[index] = value; }
+        public void Add(object value) => items.Add(value);
+        /// <summary>Removes every item equal to value, so boxed numbers match.</summary>
+        public void Remove(object value) => items.RemoveAll(i => Equals(i, value));
+        public void Clear() => items.Clear();
+        public System.Array ToBuiltin(Type type)
+        {
+            System.Array result = System.Array.CreateInstance(type, items.Count);
+            for (int i = 0; i < items.Count; i++) result.SetValue(items[i], i);
+            return result;
+        }
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
+    }
+
+    public static class Extensions
+    {
+        public static int get_length(System.Array array) => array.Length;
+    }
+
+    public static class UnityRuntimeServices
+    {
+        /// <summary>Writes a changed value back into an enumerated collection; the stand-in's collections hold references, so there is nothing to write.</summary>
+        public static void Update(IEnumerator enumerator, object newValue) { }
+    }
+}
+
+namespace UnityScript
+{
+    /// <summary>The runtime's root namespace, which the converted scripts import.</summary>
+    public static class Runtime { }
+}

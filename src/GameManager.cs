@@ -243,9 +243,8 @@ public class GameManager : MonoBehaviour
                             activeCars[j] = cs1;
                         }
                     }
-                    // carI still holds the car read in the last inner step. When the inner loop
-                    // does not run (the last i), it is the car from the previous pass.
-                    carI.ranking = i + 1;
+                    // The car now in slot i takes rank i + 1.
+                    ((Car)activeCars[i]).ranking = i + 1;
                 }
                 refreshCounter = 0;
             }

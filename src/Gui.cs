@@ -168,6 +168,7 @@ public class Gui : MonoBehaviour
 			PlayerPrefs.SetInt("IN_AIR_HELP",0);
 			PlayerPrefs.Save();
 		}
+		GameManager.GetInstance().UpdatePlayerCarInAirControls();
 	}
 	
 	public virtual void BalanceChange()

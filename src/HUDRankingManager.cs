@@ -73,9 +73,7 @@ public class HUDRankingManager : MonoBehaviour {
 			instance = (HUDRankingManager)FindObjectOfType(typeof(HUDRankingManager));
 			
 			if (null == instance) {
-				// The log message names HUDMessageManager even though it is this class that is
-				// missing.
-				Debug.Log("Could not locate a HUDMessageManager object. You have to have exactly one instance in the scene.");
+				Debug.Log("Could not locate a HUDRankingManager object. You have to have exactly one instance in the scene.");
 			}
 		}
 		

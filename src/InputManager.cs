@@ -122,9 +122,11 @@ public class InputManager : MonoBehaviour {
 	}
 	
 	public virtual void  FadeIn () {
+		StartCoroutine(HUDControlsManager.GetInstance().FadeIn());
 	}
 	
 	public virtual void  FadeOut () {
+		StartCoroutine(HUDControlsManager.GetInstance().FadeOut());
 	}
 	
 	/// <summary>

@@ -139,8 +139,9 @@ namespace UnityEngine
             if (m == null) return null;
             object[] args = m.GetParameters().Length == 0 ? null : new[] { Convert(arg, m.GetParameters()[0].ParameterType) };
             object result;
+            // As in the engine, a script's exception is logged and the frame goes on.
             try { result = m.Invoke(c, args); }
-            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); return null; }
             return result is IEnumerator routine && c is MonoBehaviour mb ? StartCoroutine(mb, routine) : result;
         }
 
@@ -168,7 +169,6 @@ namespace UnityEngine
         {
             var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
-            coroutines.Add(co);
             Advance(co);
             return co;
         }
@@ -194,7 +194,10 @@ namespace UnityEngine
             {
                 if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { co.done = true; return; }
                 IEnumerator top = co.stack.Peek();
-                if (!top.MoveNext())
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogError(e); co.done = true; return; }
+                if (!more)
                 {
                     co.stack.Pop();
                     if (co.stack.Count == 0) co.done = true;
@@ -204,6 +207,9 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.waitingOn = y;
                 if (y is WaitForSeconds w) co.resumeTime = Time.time + w.seconds;
+                // Waiting coroutines resume in the order in which they yielded.
+                coroutines.Remove(co);
+                coroutines.Add(co);
                 return;
             }
         }
@@ -315,9 +321,9 @@ namespace UnityEngine
             building = new List<GameObject>();
             GameObject root = CloneTree(source, null, map);
             root.name = source.name + "(Clone)";
+            foreach (var pair in map) CopyFields(pair.Key, pair.Value, map);
             root.transform.localPosition = position;
             root.transform.localRotation = rotation;
-            foreach (var pair in map) CopyFields(pair.Key, pair.Value, map);
             List<GameObject> created = building;
             building = saved;
             if (building != null) { building.AddRange(created); return root; }

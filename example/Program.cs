@@ -1,0 +1,86 @@
+/*
+ * The start. It plays the engine's part: registers the game's levels, loads level 0 and runs three
+ * seconds of frames, then reads standard input, one tap a line: "<object> <message> [argument]"
+ * sends the message to the active scene object of that name (or the one holding a component of that
+ * type), as a tapped NGUI button, a moved slider, a ticked checkbox or a chosen popup entry does.
+ * "Input <button>" presses an input button for one frame. After the start and after each line it
+ * runs one second of frames and prints the UILabels whose text changed, as "<object>: <text>".
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+    static readonly Dictionary<UILabel, string> shown = new Dictionary<UILabel, string>();
+
+    public static int Main(string[] args)
+    {
+        PlayerPrefs.FilePath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerPrefs.txt");
+        Application.dataPath = Path.Combine(Directory.GetCurrentDirectory(), "Data");
+        Levels.Register();
+        Host.LoadLevel(0);
+        Host.Run(3f);
+        PrintLabels(Console.Out);
+        string line;
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            try { Tap(line); }
+            catch (Exception e) { Console.WriteLine("! " + e.GetBaseException().Message); }
+            Host.Run(1f);
+            PrintLabels(Console.Out);
+        }
+        Host.Quit();
+        return 0;
+    }
+
+    /// <summary>Carries out one typed line.</summary>
+    public static void Tap(string line)
+    {
+        string[] words = line.Split(' ', 3);
+        if (words[0] == "Input")
+        {
+            string button = line.Substring(6);
+            Input.Press(button);
+            Host.Step();
+            Input.Release(button);
+            return;
+        }
+        GameObject target = FindObject(words[0]) ?? throw new ArgumentException("no active object " + words[0]);
+        string message = words.Length > 1 ? words[1] : throw new ArgumentException("no message");
+        if (words.Length < 3) { Host.SendMessage(target, message); return; }
+        MethodInfo method = target.GetComponents(typeof(Component))
+            .SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == 1);
+        if (method == null) { Host.SendMessage(target, message); return; }
+        Host.SendMessage(target, message, Argument(words[2], method.GetParameters()[0].ParameterType));
+    }
+
+    static GameObject FindObject(string name) => GameObject.Find(name)
+        ?? Host.SceneObjects.FirstOrDefault(go => go.activeInHierarchy && go.GetComponents(typeof(Component)).Any(c => c.GetType().Name == name));
+
+    static object Argument(string text, Type type)
+    {
+        if (typeof(Component).IsAssignableFrom(type))
+            return (FindObject(text) ?? throw new ArgumentException("no active object " + text)).GetComponent(type);
+        return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Prints the labels whose text changed since the last print.</summary>
+    public static void PrintLabels(TextWriter output)
+    {
+        foreach (UILabel label in Host.SceneObjects.SelectMany(go => go.GetComponents(typeof(UILabel))).Cast<UILabel>())
+        {
+            if (shown.TryGetValue(label, out string before) && before == label.text) continue;
+            shown[label] = label.text;
+            if (before != null || label.text.Length > 0) output.WriteLine(label.name + ": " + label.text.Replace("\n", " | "));
+        }
+    }
+}

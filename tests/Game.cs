@@ -61,9 +61,12 @@ public sealed class Game : IDisposable
 
     public void Dispose()
     {
+        // A script's exception is logged as the engine does; none is expected in a test.
+        string[] exceptions = Debug.Lines.Where(l => l != null && l.StartsWith("ERROR: System.")).ToArray();
         Host.Quit();
         Host.Reset();
         try { Directory.Delete(Folder, true); } catch (IOException) { }
+        Xunit.Assert.Empty(exceptions);
     }
 }
 

@@ -114,6 +114,7 @@ namespace UnityEngine
         public Camera camera => go.camera;
         public GUITexture guiTexture => go.guiTexture;
         public Component GetComponent(Type type) => go.GetComponent(type);
+        public T GetComponent<T>() where T : Component => go.GetComponent<T>();
         public Component[] GetComponents(Type type) => go.GetComponents(type);
         public void SendMessage(string methodName) => go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);

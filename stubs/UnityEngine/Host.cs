@@ -38,6 +38,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, level, time and input: a fresh engine.</summary>
         public static void Reset()
         {
+            foreach (GameObject go in Scene.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
             Scene.Clear(); levels.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroys.Clear();
             pendingLoads.Clear(); inside.Clear(); building = null; click = null; QuitRequested = false; LoadedLevel = -1;
             Time.time = 0; Time.timeScale = 1; Time.frameCount = 0;

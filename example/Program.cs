@@ -3,8 +3,9 @@
  * seconds of frames, then reads standard input, one tap a line: "<object> <message> [argument]"
  * sends the message to the active scene object of that name (or the one holding a component of that
  * type), as a tapped NGUI button, a moved slider, a ticked checkbox or a chosen popup entry does.
- * "Input <button>" presses an input button for one frame. After the start and after each line it
- * runs one second of frames and prints the UILabels whose text changed, as "<object>: <text>".
+ * "Input <button>" presses an input button for one frame; an empty line only lets time pass. After
+ * the start and after each line it runs one second of frames and prints the UILabels whose text
+ * changed, as "<object>: <text>", and the sprites shown and hidden since the last print.
  */
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ using UnityEngine;
 public static class Program
 {
     static readonly Dictionary<UILabel, string> shown = new Dictionary<UILabel, string>();
+    static readonly Dictionary<UISlicedSprite, bool> sprites = new Dictionary<UISlicedSprite, bool>();
 
     public static int Main(string[] args)
     {
@@ -30,10 +32,13 @@ public static class Program
         while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
         {
             line = line.Trim();
-            if (line.Length == 0 || line.StartsWith("#")) continue;
-            Console.WriteLine("> " + line);
-            try { Tap(line); }
-            catch (Exception e) { Console.WriteLine("! " + e.GetBaseException().Message); }
+            if (line.StartsWith("#")) continue;
+            if (line.Length > 0)
+            {
+                Console.WriteLine("> " + line);
+                try { Tap(line); }
+                catch (Exception e) { Console.WriteLine("! " + e.GetBaseException().Message); }
+            }
             Host.Run(1f);
             PrintLabels(Console.Out);
         }
@@ -73,14 +78,26 @@ public static class Program
         return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>Prints the labels whose text changed since the last print.</summary>
+    /// <summary>Prints the labels whose text changed since the last print, then the sprites shown and hidden since then.</summary>
     public static void PrintLabels(TextWriter output)
     {
+        var shownNow = new List<string>();
+        var hiddenNow = new List<string>();
+        foreach (UISlicedSprite sprite in Host.SceneObjects.SelectMany(go => go.GetComponents(typeof(UISlicedSprite))).Cast<UISlicedSprite>())
+        {
+            bool visible = sprite.enabled && sprite.gameObject.activeInHierarchy;
+            if (sprites.TryGetValue(sprite, out bool before) && before == visible) continue;
+            sprites[sprite] = visible;
+            if (visible) shownNow.Add(sprite.name);
+            else if (before) hiddenNow.Add(sprite.name);
+        }
         foreach (UILabel label in Host.SceneObjects.SelectMany(go => go.GetComponents(typeof(UILabel))).Cast<UILabel>())
         {
             if (shown.TryGetValue(label, out string before) && before == label.text) continue;
             shown[label] = label.text;
             if (before != null || label.text.Length > 0) output.WriteLine(label.name + ": " + label.text.Replace("\n", " | "));
         }
+        if (shownNow.Count > 0) output.WriteLine("shown: " + string.Join(", ", shownNow));
+        if (hiddenNow.Count > 0) output.WriteLine("hidden: " + string.Join(", ", hiddenNow));
     }
 }

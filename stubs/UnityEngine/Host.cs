@@ -41,7 +41,7 @@ namespace UnityEngine
             foreach (GameObject go in Scene.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
             Scene.Clear(); levels.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroys.Clear();
             pendingLoads.Clear(); inside.Clear(); building = null; click = null; QuitRequested = false; LoadedLevel = -1;
-            Time.time = 0; Time.timeScale = 1; Time.frameCount = 0;
+            Time.time = 0; Time.timeScale = 1;
             Input.Reset();
             AudioListener.pause = false; AudioListener.volume = 1;
             Application.isEditor = false; Application.platform = RuntimePlatform.Android;
@@ -246,7 +246,6 @@ namespace UnityEngine
 
         static void Frame()
         {
-            Time.frameCount++;
             Time.deltaTime = 0.02f * Time.timeScale;
             Time.time += Time.deltaTime;
             Behaviour[] all = Scene.ToArray().SelectMany(g => g.components).OfType<Behaviour>().ToArray();

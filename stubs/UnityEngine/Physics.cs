@@ -94,7 +94,6 @@ namespace UnityEngine
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity;
         public void AddForceAtPosition(Vector3 force, Vector3 position) { }
         public void AddRelativeTorque(Vector3 torque) { }
-        public void AddForce(Vector3 force) { }
     }
 
     public struct ContactPoint

@@ -121,8 +121,10 @@ namespace UnityEngine
                 foreach (Coroutine co in coroutines.Where(co => !co.owner.gameObject.activeInHierarchy)) co.done = true;
         }
 
+        // Messages go to scripts only, not to the engine's own components.
         static MethodInfo Find(Type type, string name, int parameters)
         {
+            if (!typeof(MonoBehaviour).IsAssignableFrom(type)) return null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)

@@ -108,21 +108,39 @@ namespace UnityEngine
             foreach (GameObject g in Hierarchy(go))
             {
                 if (!g.alive) continue;
+                // Below the changed object, the objects between keep their own state.
+                bool wasActive = before && ChainActive(g, go);
                 foreach (Component c in g.components.ToArray())
                 {
                     if (!(c is Behaviour b)) continue;
                     if (!b.awoken) { Wake(b); continue; }
                     if (!b.enabled) continue;
-                    if (!before && g.activeInHierarchy) Call(b, "OnEnable");
-                    else if (before && !g.activeInHierarchy) Call(b, "OnDisable");
+                    if (!wasActive && g.activeInHierarchy) Call(b, "OnEnable");
+                    else if (wasActive && !g.activeInHierarchy) Call(b, "OnDisable");
                 }
             }
             if (before && !go.activeInHierarchy)
                 foreach (Coroutine co in coroutines.Where(co => !co.owner.gameObject.activeInHierarchy)) co.done = true;
         }
 
+        static bool ChainActive(GameObject g, GameObject top)
+        {
+            for (GameObject o = g; o != top; o = o.transform.parent.gameObject)
+                if (!o.activeSelf) return false;
+            return true;
+        }
+
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+
         // Messages go to scripts only, not to the engine's own components.
         static MethodInfo Find(Type type, string name, int parameters)
+        {
+            if (!methods.TryGetValue((type, name, parameters), out MethodInfo found))
+                methods[(type, name, parameters)] = found = Lookup(type, name, parameters);
+            return found;
+        }
+
+        static MethodInfo Lookup(Type type, string name, int parameters)
         {
             if (!typeof(MonoBehaviour).IsAssignableFrom(type)) return null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)

@@ -29,7 +29,11 @@ public class AI : MonoBehaviour
 	public virtual void Update()
 	{
 		if (!car.raceStarted)
+		{
+			// The stuck time counts only while the race runs.
+			ResetAIStuckTime();
 			return;
+		}
 
 		// Steering follows the angle to the destination point in the car's own frame.
 		Vector3 relative = transform.InverseTransformPoint(car.destinationPoint);

@@ -44,10 +44,12 @@ public class HUDCashManager : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Shows zero at once and sets nextUpdate to now, so the first Update after fading in shows the
-	/// real tally.
+	/// Clears the last race's tallies, shows zero at once and sets nextUpdate to now, so the first
+	/// Update after fading in shows the new race's tally.
 	/// </summary>
 	public virtual void FadeIn () {
+		cash = crashCash = crashes = bestLapCash = bestLaps = airtimeCash = rankCash = 0;
+		airtime = 0;
 		SetCash(Globals.FormatPrice(0));
 		nextUpdate = Time.time;
 		updateDisplay = true;

@@ -87,10 +87,12 @@ public static class Levels
 
         // Camera rig
         var rig = Add<CameraManager>(Obj("CameraManager"));
-        var camGo = Obj("Main Camera", rig.transform, new Vector3(0, 3, -6));
+        // SmoothFollow moves the parent; the shake offsets the camera around it.
+        var follow = Obj("Camera Follow", rig.transform, new Vector3(0, 3, -6));
+        var smooth = Add<SmoothFollow>(follow);
+        var camGo = Obj("Main Camera", follow.transform);
         camGo.tag = "MainCamera";
         Add<Camera>(camGo);
-        var smooth = Add<SmoothFollow>(camGo);
         Add<HighresScreenshot>(camGo);
         rig.camShake = Add<CameraShake>(camGo);
         rig.smoothFollow = smooth;

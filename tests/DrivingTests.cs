@@ -134,18 +134,20 @@ public class DrivingTests
         Assert.True(Vector3.Dot(rig.camDirectionArrow.transform.forward, look.normalized) > 0.99f);
         Assert.Equal(rig.camDirectionArrow.transform.localRotation.y, rig.offscreenDirectionArrow.transform.localRotation.y, 4);
 
+        Transform follow = Game.GM.smoothFollow.transform;
+        rig.Shake(0.5f);
+        player.transform.position += new Vector3(0, 0, 10);
+        Game.Wait(0.4f);
+        Assert.NotEqual(Vector3.zero, cam.localPosition);
+        Assert.InRange(Vector3.Distance(cam.position, follow.position), 0f, 0.5f);
+        Assert.InRange(Game.GM.cameraTargetPoint.transform.position.z - follow.position.z, 3.9f, 4.1f);
+        Game.Wait(1f);
+        Assert.Equal(follow.position, cam.position);
+
         Game.GM.smoothFollow.actionCamButton = true;
         Game.Wait(3f);
         Assert.True(cam.position.z > player.transform.position.z + 5);
 
-        Game.GM.smoothFollow.target = null;
-        Vector3 rest = cam.localPosition;
-        rig.Shake(0.5f);
-        Game.Wait(0.1f);
-        Assert.NotEqual(rest, cam.localPosition);
-        Assert.InRange((cam.localPosition - rest).magnitude, 0f, 0.5f);
-        Game.Wait(1f);
-        Assert.Equal(rest, cam.localPosition);
         rig.SetPosition(new Vector3(1, 2, 3));
         Assert.Equal(new Vector3(1, 2, 3), rig.transform.position);
     }

@@ -137,6 +137,22 @@ public class RaceTests
         Assert.True(Game.Logged("RevMob.ShowFullscreen"));
     }
 
+    [Fact]
+    public void RaceEnd_ASecondRaceStartsAtZeroAndPaysOnlyItsOwnCash()
+    {
+        using var game = new Game();
+        Game.StartCupRace();
+        Game.DriveLap();
+        Assert.Equal(27000, Game.GM.playerCash);
+        Game.Tap("Gui", "ButtonRaceOver", null, 3f);
+        Game.StartCupRace();
+        Assert.Equal("$0", Game.Text("GameCash"));
+        foreach (string w in new[] { "Waypoint 0 - Start", "Waypoint 2", "Waypoint 4", "Waypoint 6", "Waypoint 0 - Start" }) Game.Pass(w, 1f);
+        Assert.Contains("0x best lap time:", Game.Text("RaceOverLeft"));
+        Assert.Equal("$24,000\n$0\n$0\n$0\n\n$24,000\n", Game.Text("RaceOverRight"));
+        Assert.Equal(51000, Game.GM.playerCash);
+    }
+
     static void FinishBehind(int carsAhead)
     {
         Car[] ai = Cars.Where(c => !c.GetManualInput()).Take(carsAhead).ToArray();
@@ -222,15 +238,22 @@ public class RaceTests
     public void Job13_AIDrivers_SteerHoldTheSpeedLimitAndAreReset()
     {
         using var game = new Game();
-        Car player = Game.StartCupRace();
-        Car ai = Cars.First(c => c != player);
-        Assert.True(ai.GetComponent<AI>().aiEnabled);
-        ai.destinationPoint = ai.transform.TransformPoint(new Vector3(10, 0, 10));
-        Game.Wait(0.02f);
-        Assert.Equal(45f / ai.maxSteeringAngle > 1 ? 1f : 45f / ai.maxSteeringAngle, ai.steeringInput, 3);
-        ai.destinationPoint = ai.transform.TransformPoint(new Vector3(-10, 0, 1));
-        Game.Wait(0.02f);
-        Assert.Equal(-1f, ai.steeringInput);
+        Game.Tap("Gui", "ShowCupSelectionMenu");
+        Game.Tap("Gui", "ButtonTrack1");
+        Game.Tap("Gui", "CarSelectionRaceButton", null, 4f);
+        Car player = Game.GM.playerCarScript;
+        Car[] ais = Cars.Where(c => c != player).ToArray();
+        Vector3[] grid = ais.Select(c => c.transform.position).ToArray();
+        Game.Wait(3.3f);
+        Assert.Equal(RaceStatus.STARTED, Game.GM.raceStatus);
+        for (int i = 0; i < ais.Length; i++)
+        {
+            Assert.True(ais[i].GetComponent<AI>().aiEnabled);
+            Assert.InRange(Vector3.Distance(grid[i], ais[i].transform.position), 0f, 1f);
+            Vector3 point = ais[i].transform.InverseTransformPoint(ais[i].destinationPoint);
+            Assert.Equal(Mathf.Clamp(Mathf.Atan2(point.x, point.z) * Mathf.Rad2Deg / ais[i].maxSteeringAngle, -1, 1), ais[i].steeringInput, 2);
+        }
+        Car ai = ais[0];
 
         float limit = ai.speedLimiter * ai.aiSpeedModifier;
         ai.rigidbody.velocity = ai.transform.forward * (limit - 1);

@@ -76,7 +76,6 @@ public class ServiceTests
         using var game = new Game();
         foreach (string buy in new[] { "Buy500k", "Buy2m", "Buy5m", "BuyFreedrive" })
         {
-            Game.Text("StoreMessage");
             Game.Get<UILabel>("StoreMessage").text = "";
             Game.Tap("StoreManager", buy, null, 0.1f);
             Assert.Equal("Purchase failed.", Game.Text("StoreMessage"));

@@ -2,7 +2,9 @@
  * The start. It plays the engine's part: registers the game's levels, loads level 0 and runs three
  * seconds of frames, then reads standard input, one tap a line: "<object> <message> [argument]"
  * sends the message to the active scene object of that name (or the one holding a component of that
- * type), as a tapped NGUI button, a moved slider, a ticked checkbox or a chosen popup entry does.
+ * type), as a tapped NGUI button or a moved slider does; a menu button's message to Gui also
+ * switches the menu panels as the scene's button does. "Balancing" ticks or clears the options'
+ * checkbox and "YAxis <entry>" chooses the popup's entry, each then sending its message to Gui.
  * "Input <button>" presses an input button for one frame; an empty line only lets time pass. After
  * the start and after each line it runs one second of frames and prints the UILabels whose text
  * changed, as "<object>: <text>", and the sprites shown and hidden since the last print.
@@ -19,6 +21,26 @@ public static class Program
 {
     static readonly Dictionary<UILabel, string> shown = new Dictionary<UILabel, string>();
     static readonly Dictionary<UISlicedSprite, bool> sprites = new Dictionary<UISlicedSprite, bool>();
+
+    // The panels that the scene's menu buttons hide and show as they send their message to Gui.
+    static readonly Dictionary<string, (string off, string on)> panels = new Dictionary<string, (string, string)>
+    {
+        ["ShowOptionsMenu"] = ("Main Menu", "Options Menu"),
+        ["LeaveOptionsMenu"] = ("Options Menu", "Main Menu"),
+        ["ShowHelpMenu"] = ("Main Menu", null),
+        ["LeaveHelpMenu"] = (null, "Main Menu"),
+        ["ShowCupSelectionMenu"] = ("Main Menu", "Cup Selection Menu"),
+        ["CupMenuBackButton"] = ("Cup Selection Menu", "Main Menu"),
+        ["CarMenuBackButton"] = ("Car Selection Menu", null),
+        ["FreedriveLockedBackButton"] = ("Freedrive Locked Menu", "Main Menu"),
+    };
+
+    // The options' checkbox and popup list, and the message that each sends to Gui once set.
+    static readonly Dictionary<string, string> widgets = new Dictionary<string, string>
+    {
+        ["Balancing"] = "CheckboxBalancing",
+        ["YAxis"] = "BalanceChange",
+    };
 
     public static int Main(string[] args)
     {
@@ -59,7 +81,21 @@ public static class Program
             return;
         }
         GameObject target = FindObject(words[0]) ?? throw new ArgumentException("no active object " + words[0]);
+        if (widgets.TryGetValue(words[0], out string sent))
+        {
+            if (target.GetComponent(typeof(UICheckbox)) is UICheckbox checkbox) checkbox.isChecked = !checkbox.isChecked;
+            else ((UIPopupList)target.GetComponent(typeof(UIPopupList))).selection = words.Length > 1 ? words[1] : throw new ArgumentException("no entry");
+            Host.SendMessage(GameObject.Find("Gui"), sent);
+            return;
+        }
         string message = words.Length > 1 ? words[1] : throw new ArgumentException("no message");
+        if (target.GetComponent(typeof(Gui)) != null && panels.TryGetValue(message, out var panel))
+        {
+            // The car menu's back button leads to the menu that it came from.
+            string on = message != "CarMenuBackButton" ? panel.on : GameObject.Find("CarBackToMain") != null ? "Main Menu" : "Cup Selection Menu";
+            if (panel.off != null) Panel(panel.off).SetActiveRecursively(false);
+            if (on != null) Panel(on).SetActiveRecursively(true);
+        }
         if (words.Length < 3) { Host.SendMessage(target, message); return; }
         MethodInfo method = target.GetComponents(typeof(Component))
             .SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -67,6 +103,8 @@ public static class Program
         if (method == null) { Host.SendMessage(target, message); return; }
         Host.SendMessage(target, message, Argument(words[2], method.GetParameters()[0].ParameterType));
     }
+
+    static GameObject Panel(string name) => Host.SceneObjects.First(go => go.name == name);
 
     static GameObject FindObject(string name) => GameObject.Find(name)
         ?? Host.SceneObjects.FirstOrDefault(go => go.activeInHierarchy && go.GetComponents(typeof(Component)).Any(c => c.GetType().Name == name));

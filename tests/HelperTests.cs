@@ -157,7 +157,7 @@ public class HelperTests
         try
         {
             Directory.SetCurrentDirectory(game.Folder);
-            System.Console.SetIn(new StringReader("Gui ShowCupSelectionMenu\nGui NextCup\nPlayer Missing\n"));
+            System.Console.SetIn(new StringReader("Gui ShowCupSelectionMenu\nGui NextCup\nPlayer Missing\nGui ShowOptionsMenu\nBalancing\nYAxis Backward\n"));
             System.Console.SetOut(output);
             Assert.Equal(0, Program.Main(new string[0]));
         }
@@ -170,9 +170,10 @@ public class HelperTests
         string text = output.ToString();
         Assert.StartsWith("MainCash: Your Cash Balance: $0", text);
         foreach (string line in new[] { "> Gui ShowCupSelectionMenu", "CupName: Bronze Cup", "TrackName2: Scrap Yard 1", "TrackButton2: $10,000",
-            "> Gui NextCup", "CupName: Silver Cup", "! no active object Player" })
+            "> Gui NextCup", "CupName: Silver Cup", "shown: CupLockedStamp", "! no active object Player" })
             Assert.Contains(line + System.Environment.NewLine, text);
         Assert.True(File.Exists(Path.Combine(game.Folder, "PlayerPrefs.txt")));
+        Assert.Equal(new[] { 0, -1 }, new[] { PlayerPrefs.GetInt("IN_AIR_CONTROL"), PlayerPrefs.GetInt("Y-AXIS") });
     }
 
     [Fact]

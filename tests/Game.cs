@@ -42,21 +42,21 @@ public sealed class Game : IDisposable
     public static int Plays(int sound) => Find("_SoundManager").GetComponents(typeof(AudioSource)).Cast<AudioSource>().ElementAt(sound).PlayCount;
     public static bool Logged(string text) => Debug.Lines.Any(l => l != null && l.Contains(text));
 
-    /// <summary>Starts a cup race on the selected track and runs up to the green light.</summary>
-    public static Car StartCupRace(int track = 1)
+    /// <summary>Starts a cup race on the selected track and runs the given seconds, by default past the green light.</summary>
+    public static Car StartCupRace(int track = 1, float seconds = 10f)
     {
         Tap("Gui", "ShowCupSelectionMenu");
         Tap("Gui", "ButtonTrack" + track);
-        Tap("Gui", "CarSelectionRaceButton", null, 10f);
+        Tap("Gui", "CarSelectionRaceButton", null, seconds);
         return GM.playerCarScript;
     }
 
     /// <summary>The player's car reaches the waypoint of that name.</summary>
     public static void Pass(string waypoint, float seconds = 0.5f) => Tap("Player", "OnTriggerEnter", Get<BoxCollider>(waypoint), seconds);
 
-    public static void DriveLap()
+    public static void DriveLap(float secondsEach = 0.5f)
     {
-        foreach (string w in new[] { "Waypoint 0 - Start", "Waypoint 2", "Waypoint 4", "Waypoint 6", "Waypoint 0 - Start" }) Pass(w);
+        foreach (string w in new[] { "Waypoint 0 - Start", "Waypoint 2", "Waypoint 4", "Waypoint 6", "Waypoint 0 - Start" }) Pass(w, secondsEach);
     }
 
     public void Dispose()

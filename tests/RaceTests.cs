@@ -12,9 +12,7 @@ public class RaceTests
     public void Job08_CupRaceStart_LoadsTheTrackFillsTheGridAndCountsDown()
     {
         using var game = new Game();
-        Game.Tap("Gui", "ShowCupSelectionMenu");
-        Game.Tap("Gui", "ButtonTrack1");
-        Game.Tap("Gui", "CarSelectionRaceButton", null, 4.2f);
+        Game.StartCupRace(1, 4.2f);
         Assert.Equal(RaceStatus.COUNTDOWN, Game.GM.raceStatus);
         Assert.True(Game.Get<UISlicedSprite>("Countdown3").enabled);
         Assert.Equal(1, Game.Plays(0));
@@ -147,7 +145,7 @@ public class RaceTests
         Game.Tap("Gui", "ButtonRaceOver", null, 3f);
         Game.StartCupRace();
         Assert.Equal("$0", Game.Text("GameCash"));
-        foreach (string w in new[] { "Waypoint 0 - Start", "Waypoint 2", "Waypoint 4", "Waypoint 6", "Waypoint 0 - Start" }) Game.Pass(w, 1f);
+        Game.DriveLap(1f);
         Assert.Contains("0x best lap time:", Game.Text("RaceOverLeft"));
         Assert.Equal("$24,000\n$0\n$0\n$0\n\n$24,000\n", Game.Text("RaceOverRight"));
         Assert.Equal(51000, Game.GM.playerCash);
@@ -191,9 +189,7 @@ public class RaceTests
         TrackDatabase db = Game.GM.trackDatabase;
         foreach (Cup cup in db.cupRaces) { cup.unlocked = true; foreach (Track t in cup.cupTracks) t.unlocked = t.won = true; }
         db.cupRaces[4].cupTracks[4].won = false;
-        Game.Tap("Gui", "ShowCupSelectionMenu");
-        Game.Tap("Gui", "ButtonTrack5");
-        Game.Tap("Gui", "CarSelectionRaceButton", null, 10f);
+        Game.StartCupRace(5);
         Game.DriveLap();
         Assert.Equal("All Tracks unlocked - Bonus Cars unlocked: 2 Busses", Game.Text("RaceOverUnlock"));
         Assert.Equal(1, Game.GM.carUnlockStatus[25]);
@@ -238,10 +234,7 @@ public class RaceTests
     public void Job13_AIDrivers_SteerHoldTheSpeedLimitAndAreReset()
     {
         using var game = new Game();
-        Game.Tap("Gui", "ShowCupSelectionMenu");
-        Game.Tap("Gui", "ButtonTrack1");
-        Game.Tap("Gui", "CarSelectionRaceButton", null, 4f);
-        Car player = Game.GM.playerCarScript;
+        Car player = Game.StartCupRace(1, 4f);
         Car[] ais = Cars.Where(c => c != player).ToArray();
         Vector3[] grid = ais.Select(c => c.transform.position).ToArray();
         Game.Wait(3.3f);

@@ -49,9 +49,9 @@ public class MusicManager : MonoBehaviour  {
 		Debug.Log("MusicManager Start Download start.");
 		
 		if (this.EnabledTrackDownloading) {
-			// A WWW is built from the prefix only when url already starts with a scheme. The
+			// A WWW is built from the prefix only when url does not start with a scheme. The
 			// platform branches below can then replace it.
-			if (url.IndexOf("file://") == 0 || url.IndexOf("http://") == 0) 
+			if (url.IndexOf("file://") != 0 && url.IndexOf("http://") != 0) 
 				download = new WWW (pathPrefix + url);
 
 			if (Application.platform == RuntimePlatform.OSXWebPlayer || Application.platform == RuntimePlatform.WindowsWebPlayer)	{
@@ -61,8 +61,8 @@ public class MusicManager : MonoBehaviour  {
 				download = new WWW("file://" + Application.dataPath + "/../" + url);
 			}
 			 		
-			// On platforms that match no branch, download can stay null when this yield is
-			// reached.
+			// When url starts with a scheme, on platforms that match no branch, download stays
+			// null when this yield is reached.
 			yield return download;
 			
 			var resources = new string[]{"fields_of_metal_full", "meat_burglar_full", "stinkbug_full"};

@@ -49,6 +49,7 @@ public class HighresScreenshot : MonoBehaviour
 		camera.targetTexture = null;
 		UnityEngine.Object.Destroy(renderTexture);
 		byte[] bytes = imageOverview.EncodeToPNG();
+		UnityEngine.Object.Destroy(imageOverview);
 		File.WriteAllBytes(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Application.dataPath, "/../highres_screen"), DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss")), ".png"), bytes);
 	}
 

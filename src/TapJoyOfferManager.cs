@@ -19,6 +19,11 @@ public class TapJoyOfferManager : MonoBehaviour
 		TapjoyAndroid.getTapPoints();
         
 	}
+
+	public virtual void OnDestroy () {
+		TapjoyAndroidManager.getUpdatePointsEvent -= TapPointsReceived;
+		TapjoyAndroidManager.earnedTapPointsEvent -= TappointsEarnedEvent;
+	}
 	
 	public virtual void OnEnable () {
 		Debug.Log("########### OnEnable");

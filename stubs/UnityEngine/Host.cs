@@ -248,6 +248,8 @@ namespace UnityEngine
                 {
                     foreach (Component c in g.components.ToArray())
                         if (c is Behaviour b && b.awoken && b.enabled && g.activeInHierarchy) Call(b, "OnDisable");
+                    foreach (Component c in g.components.ToArray())
+                        if (c is Behaviour b && b.awoken) Call(b, "OnDestroy");
                     foreach (Component c in g.components) c.destroyed = true;
                     g.destroyed = true;
                     Scene.Remove(g);

@@ -29,6 +29,9 @@ public class ServiceTests
         Game.Tap("_MusicManager", "StartDownload");
         Assert.Equal(new[] { "intro", "fields_of_metal_full", "meat_burglar_full", "stinkbug_full" }, music.downloadedClips.Select(c => c.name));
         Assert.Equal(3, Enumerable.Range(0, 3).Select(i => music.PickRandomSong().name).Where(n => n != "intro").Distinct().Count());
+        Application.platform = RuntimePlatform.Android;
+        Game.Tap("_MusicManager", "StartDownload");
+        Assert.True(Game.Logged("Couldnt load resource http://www.games-host.example/games/4x4Offroad/4x4OffroadMusic.unity3d"));
 
         Input.Press("Next Music Track");
         Game.Wait(0.02f);
@@ -106,7 +109,12 @@ public class ServiceTests
         using var game = new Game(prefs: () => PlayerPrefs.SetInt("CASH", 100));
         Game.Tap("TapJoyOfferManager", "ShowOfferwall");
         Assert.True(Game.Logged("TapjoyAndroid.showOffers"));
+        UnityEngine.Object.Destroy(Game.Find("TapJoyOfferManager"));
+        Game.Wait(0.1f);
+        new GameObject("TapJoyOfferManager").AddComponent(typeof(TapJoyOfferManager));
+        Game.Wait(0.1f);
         Raise(typeof(TapjoyAndroidManager), "earnedTapPointsEvent", "250");
+        Assert.Single(Debug.Lines, l => l.Contains("TappointsEarnedEvent: 250"));
         Game.Wait(0.5f);
         Assert.Equal(350, Game.GM.playerCash);
         Assert.Equal(350, PlayerPrefs.GetInt("CASH"));

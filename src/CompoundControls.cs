@@ -5,7 +5,6 @@
  * label followed by a second string.
  */
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -26,7 +25,7 @@ public class CompoundControls : MonoBehaviour
     public static bool SoundButton (Rect screenRect, string labelText, string labelText2, GUIStyle style) 
     {
         // The tooltip is labelText joined with labelText2, so "Buy" and " now" give "Buy now".
-        if (GUI.Button(screenRect, new GUIContent(labelText, RuntimeServices.op_Addition(labelText, labelText2)), style)) {
+        if (GUI.Button(screenRect, new GUIContent(labelText, labelText + labelText2), style)) {
             SoundManager.GetInstance().PlaySound(8);
             return true;
         }
@@ -36,7 +35,7 @@ public class CompoundControls : MonoBehaviour
     public static bool SoundButton (Rect screenRect, string labelText, string labelText2) 
     {
         // With no style given, the current GUI skin's button style is used.
-        if (GUI.Button(screenRect, new GUIContent(labelText, RuntimeServices.op_Addition(labelText, labelText2)))) {
+        if (GUI.Button(screenRect, new GUIContent(labelText, labelText + labelText2))) {
             SoundManager.GetInstance().PlaySound(8);
             return true;
         }

@@ -7,7 +7,6 @@
  */
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 using UnityEngine;
 using UnityScript.Lang;
 
@@ -93,7 +92,7 @@ public class Globals : MonoBehaviour
     public static string FormatPrice(int price)
     {
         string t;
-        string t3 = t = RuntimeServices.op_Addition(string.Empty, price);
+        string t3 = t = string.Empty + price;
 
         // Walking from the right end, a comma goes in before every third digit. Trace for 1234567:
         // i=4 gives "1234,567" and i=1 gives "1,234,567". Inserting at index i only shifts the
@@ -110,7 +109,7 @@ public class Globals : MonoBehaviour
             counter++;
         }
 
-        t = RuntimeServices.op_Addition("$", t);
+        t = "$" + t;
         return t;
     }
 

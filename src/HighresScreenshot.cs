@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using Boo.Lang.Runtime;
 /// <summary>
 /// Pressing K renders this camera offscreen at resWidth by resHeight and saves a timestamped PNG.
 /// </summary>
@@ -50,7 +49,7 @@ public class HighresScreenshot : MonoBehaviour
 		UnityEngine.Object.Destroy(renderTexture);
 		byte[] bytes = imageOverview.EncodeToPNG();
 		UnityEngine.Object.Destroy(imageOverview);
-		File.WriteAllBytes(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(Application.dataPath, "/../highres_screen"), DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss")), ".png"), bytes);
+		File.WriteAllBytes(Application.dataPath + "/../highres_screen" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss") + ".png", bytes);
 	}
 
 	public virtual void Main()

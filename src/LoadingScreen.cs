@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityScript;
-using Boo.Lang.Runtime;
 /// <summary>
 /// Loading scene that adds level 1 and switches to level 2 once it is streamed.
 /// </summary>
@@ -50,7 +49,7 @@ public class LoadingScreen : MonoBehaviour
 		// A new style is built every GUI call from the skin's label style.
 		labelAlign = new GUIStyle(GUI.skin.GetStyle("label"));
 		labelAlign.alignment = UnityEngine.TextAnchor.UpperLeft;
-		GUI.Label(new Rect(257, 150, 400, 60), RuntimeServices.op_Addition(RuntimeServices.op_Addition("Loading ", percent.ToString("F0")), "%"), labelAlign);
+		GUI.Label(new Rect(257, 150, 400, 60), "Loading " + percent.ToString("F0") + "%", labelAlign);
 		if(Application.CanStreamedLevelBeLoaded(2))
 		{
 			Application.LoadLevel(2);

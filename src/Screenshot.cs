@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityScript.Lang;
-using Boo.Lang.Runtime;
 /// <summary>
 /// Saves numbered PNG screenshots, skipped on web player builds.
 /// </summary>
@@ -24,15 +23,15 @@ public class Screenshot : MonoBehaviour
 			return;
 		}
 		int n = startNumber;
-		string numberText = RuntimeServices.op_Addition(string.Empty, n);
+		string numberText = string.Empty + n;
 		// Skips numbers whose file already exists, for example 1 and 2 taken gives file 3.
-		while(System.IO.File.Exists(RuntimeServices.op_Addition(RuntimeServices.op_Addition(fileName, numberText), ".png")))
+		while(System.IO.File.Exists(fileName + numberText + ".png"))
 		{
-			numberText = RuntimeServices.op_Addition(string.Empty, ++n);
+			numberText = string.Empty + ++n;
 		}
 		// Next search starts after the chosen number.
 		startNumber = n + 1;
-		Application.CaptureScreenshot(RuntimeServices.op_Addition(RuntimeServices.op_Addition(fileName, numberText), ".png"));
+		Application.CaptureScreenshot(fileName + numberText + ".png");
 	}
 
 	public virtual void Main()

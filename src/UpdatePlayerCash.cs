@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityScript;
-using Boo.Lang.Runtime;
 using UnityScript.Lang;
 /// <summary>
 /// Rewrites the label every frame with preText followed by the formatted player cash.
@@ -21,7 +20,7 @@ public class UpdatePlayerCash : MonoBehaviour
 		// Skips updating while no GameManager is assigned; label must be set.
 		if(gameManager)
 		{
-			label.text = RuntimeServices.op_Addition(preText, Globals.FormatPrice(gameManager.playerCash));
+			label.text = preText + Globals.FormatPrice(gameManager.playerCash);
 		}
 	}
 

@@ -192,14 +192,11 @@ public class GameManager : MonoBehaviour
     public IEnumerator FixCombinedMeshes()
     {
         yield return new WaitForSeconds(0.25f);
-        IEnumerator enumerator = industryLevelRootGO.transform.GetEnumerator();
-        while (enumerator.MoveNext())
+        foreach (Transform child in industryLevelRootGO.transform)
         {
-            Transform child = (Transform)enumerator.Current;
             if (child.gameObject.name == "Combined mesh")
             {
                 GameObject subGO = child.gameObject;
-                UnityRuntimeServices.Update(enumerator, child);
                 if (null != subGO.renderer && null != subGO.renderer.material && subGO.renderer.material.name.StartsWith("ground_1"))
                 {
                     subGO.layer = 11;
@@ -1056,10 +1053,8 @@ public class GameManager : MonoBehaviour
             return;
         }
         UnityScript.Lang.Array tempProgressData = new UnityScript.Lang.Array();
-        IEnumerator enumerator = playerProgress.Split("\n"[0]).GetEnumerator();
-        while (enumerator.MoveNext())
+        foreach (string line in playerProgress.Split("\n"[0]))
         {
-            string line = (string)enumerator.Current;
             tempProgressData.Add(line);
         }
         string[] progressData = (string[])tempProgressData.ToBuiltin(typeof(string));
@@ -1257,25 +1252,19 @@ public class GameManager : MonoBehaviour
         {
             rootGo = GameObject.Find("Industry Level(Clone)");
         }
-        IEnumerator enumerator = rootGo.transform.GetEnumerator();
-        while (enumerator.MoveNext())
+        foreach (Transform child in rootGo.transform)
         {
-            Transform child = (Transform)enumerator.Current;
             if (child.name.Equals("Combined mesh"))
             {
                 if (child.renderer.material.name.StartsWith("ground_1"))
                 {
                     child.renderer.castShadows = false;
-                    UnityRuntimeServices.Update(enumerator, child);
                     child.renderer.receiveShadows = true;
-                    UnityRuntimeServices.Update(enumerator, child);
                 }
                 else
                 {
                     child.renderer.castShadows = false;
-                    UnityRuntimeServices.Update(enumerator, child);
                     child.renderer.receiveShadows = false;
-                    UnityRuntimeServices.Update(enumerator, child);
                 }
             }
         }

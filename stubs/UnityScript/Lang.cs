@@ -30,12 +30,6 @@ namespace UnityScript.Lang
     {
         public static int get_length(System.Array array) => array.Length;
     }
-
-    public static class UnityRuntimeServices
-    {
-        /// <summary>Writes a changed value back into an enumerated collection; the stand-in's collections hold references, so there is nothing to write.</summary>
-        public static void Update(IEnumerator enumerator, object newValue) { }
-    }
 }
 
 namespace UnityScript

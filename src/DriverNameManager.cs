@@ -70,7 +70,7 @@ public class DriverNameManager : MonoBehaviour
 		// UsedDriverNames gets the same length as DriverNames, so the copy in ResetDriverNames
 		// covers every name.
 		DriverNames = (string[])nameArray.ToBuiltin(typeof(string));
-		UsedDriverNames = new string[Extensions.get_length(DriverNames)];
+		UsedDriverNames = new string[DriverNames.Length];
 	}
 
 	/// <summary>
@@ -79,7 +79,7 @@ public class DriverNameManager : MonoBehaviour
 	public virtual void ResetDriverNames()
 	{
 		int i = 0;
-		for(; i < Extensions.get_length((System.Array)UsedDriverNames); i++)
+		for(; i < UsedDriverNames.Length; i++)
 		{
 			UsedDriverNames[i] = DriverNames[i];
 		}
@@ -90,8 +90,8 @@ public class DriverNameManager : MonoBehaviour
 		// swaps nothing.
 		for(; i < 30; i++)
 		{
-			int randomIndex1 = UnityEngine.Random.Range(0, Extensions.get_length((System.Array)UsedDriverNames));
-			int randomIndex2 = UnityEngine.Random.Range(0, Extensions.get_length((System.Array)UsedDriverNames));
+			int randomIndex1 = UnityEngine.Random.Range(0, UsedDriverNames.Length);
+			int randomIndex2 = UnityEngine.Random.Range(0, UsedDriverNames.Length);
 			string firstName = UsedDriverNames[randomIndex1];
 			string secondName = UsedDriverNames[randomIndex2];
 			UsedDriverNames[randomIndex1] = secondName;

@@ -1,5 +1,5 @@
-// Stand-in for the scripts' runtime (UnityScript.Lang): the dynamic Array and the helpers that the
-// converted scripts call.
+// Stand-in for the scripts' runtime (UnityScript.Lang): the dynamic Array that the converted scripts
+// use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,11 +24,6 @@ namespace UnityScript.Lang
             return result;
         }
         public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
-
-    public static class Extensions
-    {
-        public static int get_length(System.Array array) => array.Length;
     }
 }
 

@@ -137,7 +137,7 @@ public class GameManager : MonoBehaviour
         for (int i = 0; i < rankingNumbers.Length; i++)
         {
             // The rank numbers are parked 500 units below the level until a race places them.
-            rankingNumbers[i].transform.position = new Vector3((float)0, (float)-500, (float)0);
+            rankingNumbers[i].transform.position = new Vector3(0, -500, 0);
         }
         for (int i = 0; i < carPrefabs.Length; i++)
         {
@@ -292,11 +292,11 @@ public class GameManager : MonoBehaviour
                         // -300, so the player never sees a marker on their own car.
                         if (c.GetManualInput())
                         {
-                            goI.transform.position = new Vector3((float)0, (float)-300, (float)0);
+                            goI.transform.position = new Vector3(0, -300, 0);
                         }
                         else
                         {
-                            goI.transform.position = new Vector3((float)0, 1.5f, (float)0) + c.transform.position;
+                            goI.transform.position = new Vector3(0, 1.5f, 0) + c.transform.position;
                         }
                     }
                 }
@@ -493,7 +493,7 @@ public class GameManager : MonoBehaviour
         }
         for (int i = 0; i < rankingNumbers.Length; i++)
         {
-            rankingNumbers[i].transform.position = new Vector3((float)0, (float)-500, (float)0);
+            rankingNumbers[i].transform.position = new Vector3(0, -500, 0);
         }
     }
 
@@ -517,7 +517,7 @@ public class GameManager : MonoBehaviour
         raceMode = RaceMode.FREEDRIVE;
         for (int i = 0; i < rankingNumbers.Length; i++)
         {
-            rankingNumbers[i].transform.position = new Vector3((float)0, (float)-500, (float)0);
+            rankingNumbers[i].transform.position = new Vector3(0, -500, 0);
         }
         TrackManager.GetInstance().PurgeTrack();
         // Unity runs Destroy at the end of the frame. Yielding once after PurgeTrack lets the old
@@ -539,7 +539,7 @@ public class GameManager : MonoBehaviour
         StartCoroutine(playerCarScriptObject.DelayedEnableResetCar());
         smoothFollow.height = GetCameraCarHeight(playerCarScriptObject.carCategory);
         smoothFollow.distance = GetCameraCarDistance(playerCarScriptObject.carCategory);
-        cameraTargetOffset = new Vector3((float)0, GetCameraCarFocusPointHeight(playerCarScriptObject.carCategory), (float)0);
+        cameraTargetOffset = new Vector3(0, GetCameraCarFocusPointHeight(playerCarScriptObject.carCategory), 0);
         smoothFollow.target = cameraTargetPoint.transform;
         playerCarScriptObject.Handbrake(false);
         playerCarScript = playerCarScriptObject;
@@ -549,7 +549,7 @@ public class GameManager : MonoBehaviour
         CameraManager.GetInstance().carTargetScript = playerCarScriptObject;
         // In free drive the checkpoint arrow is parked below the level at y -300, since there are
         // no checkpoints to point at.
-        CheckpointArrow.GetInstance().SetPosition(new Vector3((float)0, (float)-300, (float)0), Quaternion.identity);
+        CheckpointArrow.GetInstance().SetPosition(new Vector3(0, -300, 0), Quaternion.identity);
         CheckpointBlinkPlane.GetInstance().UnsetCar();
         yield return null;
         playerCarScript.SetManualInput(true);
@@ -612,7 +612,7 @@ public class GameManager : MonoBehaviour
                 go.name = "Player";
                 smoothFollow.height = GetCameraCarHeight(scriptObject.carCategory);
                 smoothFollow.distance = GetCameraCarDistance(scriptObject.carCategory);
-                cameraTargetOffset = new Vector3((float)0, GetCameraCarFocusPointHeight(scriptObject.carCategory), (float)0);
+                cameraTargetOffset = new Vector3(0, GetCameraCarFocusPointHeight(scriptObject.carCategory), 0);
                 smoothFollow.target = cameraTargetPoint.transform;
                 scriptObject.Handbrake(true);
                 scriptObject.inAirYAxis = inAirYAxis;
@@ -658,7 +658,7 @@ public class GameManager : MonoBehaviour
         raceMode = RaceMode.CUP;
         for (int i = 0; i < rankingNumbers.Length; i++)
         {
-            rankingNumbers[i].transform.position = new Vector3((float)0, (float)-500, (float)0);
+            rankingNumbers[i].transform.position = new Vector3(0, -500, 0);
             LookAtCamera lac = (LookAtCamera)rankingNumbers[i].GetComponent(typeof(LookAtCamera));
             lac.TurnOff();
         }
@@ -874,12 +874,12 @@ public class GameManager : MonoBehaviour
         {
             index = 0;
         }
-        GameObject go = (GameObject)Instantiate(carPrefabs[index], new Vector3((float)0, (float)0, (float)0), Quaternion.identity);
+        GameObject go = (GameObject)Instantiate(carPrefabs[index], new Vector3(0, 0, 0), Quaternion.identity);
         Car scriptObject = (Car)go.GetComponent(typeof(Car));
         // The Car script is disabled, the audio is muted and the body is kinematic, so the model
         // neither drives, sounds nor falls.
         scriptObject.enabled = false;
-        scriptObject.gameObject.audio.volume = (float)0;
+        scriptObject.gameObject.audio.volume = 0;
         go.rigidbody.isKinematic = true;
         return go;
     }

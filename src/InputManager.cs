@@ -44,7 +44,7 @@ public class InputManager : MonoBehaviour {
 		// The saved sensitivity defaults to 1.4, replacing the 1.8 set in the constructor. The
 		// input method is forced back to the accelerometer whatever was saved.
 		steeringSensitivity = PlayerPrefs.GetFloat("steeringSensitivity", 1.4f);
-		inputMethod = (InputMethod)InputMethod.ACCELEROMETER;
+		inputMethod = InputMethod.ACCELEROMETER;
 		
 		int len = Screen.width;
 		int len2 = Screen.height;

@@ -92,13 +92,13 @@ public class MusicManager : MonoBehaviour  {
 
 	public virtual void Start () {
 		
-		Application.backgroundLoadingPriority = (ThreadPriority) ThreadPriority.Low;
+		Application.backgroundLoadingPriority = ThreadPriority.Low;
 		
 		// Volume is stored as an int from 0 to 100 and given to the AudioSource as a value from 0
 		// to 1.
 		musicVolume = PlayerPrefs.GetInt("MUSIC_VOLUME", 100);
 		
-		audio.volume = (float)musicVolume/100f;
+		audio.volume = musicVolume/100f;
 		allTracksDownloaded = false;
 	}
 	
@@ -119,7 +119,7 @@ public class MusicManager : MonoBehaviour  {
 			PlayerPrefs.SetInt("MUSIC_VOLUME", musicVolume);
 			PlayerPrefs.Save();
 			
-			audio.volume = (float)musicVolume/100f;
+			audio.volume = musicVolume/100f;
 		}
 	}
 	

@@ -18,7 +18,7 @@ public class SoundManager : MonoBehaviour
 		this.sounds = ((AudioSource[])new UnityScript.Lang.Array(GetComponents(typeof(AudioSource))).ToBuiltin(typeof(AudioSource)));
 		yield return null;
 		this.soundVolume = PlayerPrefs.GetInt("VOLUME", 100);
-		AudioListener.volume = (float)this.soundVolume * 0.01f;
+		AudioListener.volume = this.soundVolume * 0.01f;
 
 	}
 
@@ -43,7 +43,7 @@ public class SoundManager : MonoBehaviour
 
 			PlayerPrefs.SetInt("VOLUME", this.soundVolume);
 			PlayerPrefs.Save();
-			AudioListener.volume = (float)this.soundVolume * 0.01f;
+			AudioListener.volume = this.soundVolume * 0.01f;
 
 		}
 	}

@@ -141,7 +141,7 @@ public class TrackManager : MonoBehaviour
                 string[] parts = data.Split(VALUE_SEP[0]);
 
                 // Waypoints
-                GameObject tmp = (GameObject)Instantiate(propPrefabs[0] as Object, GetVectorFromString(parts[0], parts[1], parts[2]), GetQuaternionFromString(parts[3], parts[4], parts[5], parts[6]));
+                GameObject tmp = (GameObject)Instantiate(propPrefabs[0], GetVectorFromString(parts[0], parts[1], parts[2]), GetQuaternionFromString(parts[3], parts[4], parts[5], parts[6]));
                 // Parts 7-9 are scale; parts[10] is the text Waypoint.GetData wrote after the last
                 // separator, up to any further asterisk.
                 tmp.transform.localScale = GetVectorFromString(parts[7], parts[8], parts[9]);

@@ -106,7 +106,6 @@ public class GameManager : MonoBehaviour
         Debug.Log("######## OnApplicationQuit");
         FlurryAndroid.onEndSession();
         instance = null;
-        return;
     }
 
     public bool UseSpecialFX()
@@ -203,7 +202,6 @@ public class GameManager : MonoBehaviour
                 }
             }
         }
-        yield break;
     }
 
     /// <summary>
@@ -456,7 +454,6 @@ public class GameManager : MonoBehaviour
         CameraManager.GetInstance().ArrowFadeOut();
         InputManager.GetInstance().FadeOut();
         HUDCashManager.GetInstance().FadeOut();
-        yield break;
     }
 
     /// <summary>
@@ -564,7 +561,6 @@ public class GameManager : MonoBehaviour
         {
             keyboardInAirControls.enabled = true;
         }
-        yield break;
     }
 
     /// <summary>
@@ -740,7 +736,6 @@ public class GameManager : MonoBehaviour
         {
             keyboardInAirControls.enabled = true;
         }
-        yield break;
     }
 
     /// <summary>
@@ -900,7 +895,6 @@ public class GameManager : MonoBehaviour
         PlayerPrefs.Save();
         yield return new WaitForSeconds(0.2f);
         SoundManager.GetInstance().PlaySound(13);
-        yield break;
     }
 
     public IEnumerator BuyItem(int amount)
@@ -911,7 +905,6 @@ public class GameManager : MonoBehaviour
         PlayerPrefs.Save();
         yield return new WaitForSeconds(0.2f);
         SoundManager.GetInstance().PlaySound(13);
-        yield break;
     }
 
     public void ResetPlayerCash()
@@ -1020,7 +1013,6 @@ public class GameManager : MonoBehaviour
         yield return null;
         SavePlayerProgress();
         LoadPlayerProgress();
-        yield break;
     }
 
     /// <summary>
@@ -1060,7 +1052,7 @@ public class GameManager : MonoBehaviour
         string[] progressData = (string[])tempProgressData.ToBuiltin(typeof(string));
         string searchString = string.Empty;
         string valueString = string.Empty;
-        float bestLapTime = default(float);
+        float bestLapTime = 0;
         for (int curCupIndex = 0; curCupIndex < trackDatabase.cupRaces.Length; curCupIndex++)
         {
             // Each key ends in a fixed suffix after its index. This stops a prefix match from
@@ -1268,7 +1260,6 @@ public class GameManager : MonoBehaviour
                 }
             }
         }
-        yield break;
     }
 
     public void UpdatePlayerInAirControlSettings()
@@ -1351,7 +1342,6 @@ public class GameManager : MonoBehaviour
             }
         }
         carTexturesLoaded = true;
-        yield break;
     }
 
     public void ResetCar()

@@ -91,15 +91,14 @@ public class Globals : MonoBehaviour
 
     public static string FormatPrice(int price)
     {
-        string t;
-        string t3 = t = string.Empty + price;
+        string t = string.Empty + price;
 
         // Walking from the right end, a comma goes in before every third digit. Trace for 1234567:
         // i=4 gives "1234,567" and i=1 gives "1,234,567". Inserting at index i only shifts the
         // characters after i, so the lower indices still to be visited stay valid. 123 gets no
         // comma.
         int counter = 0;
-        for (int i = t3.Length; i > 0; i--)
+        for (int i = t.Length; i > 0; i--)
         {
             if (counter == 3)
             {

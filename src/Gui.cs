@@ -96,7 +96,6 @@ public class Gui : MonoBehaviour
 		ShowMainMenuDemoCar();		
 		// move camera
 		CameraManager.GetInstance().SetPosition(new Vector3(0,5,0));
-	    yield break;
 	}
 	
 	public virtual void ShowMainMenuDemoCar()

@@ -46,13 +46,12 @@ public class InputManager : MonoBehaviour {
 		steeringSensitivity = PlayerPrefs.GetFloat("steeringSensitivity", 1.4f);
 		inputMethod = InputMethod.ACCELEROMETER;
 		
-		int len = Screen.width;
-		int len2 = Screen.height;
+		int screenWidth = Screen.width;
 		// Both pedals scale with screen width only: 35% wide and 20% tall, along the bottom
 		// corners where touch y is 0. On a 1000 px screen the gas pedal is (650,0,350,200).
-		Vector2 size = new Vector2(len*0.35f, len*0.2f);
+		Vector2 size = new Vector2(screenWidth*0.35f, screenWidth*0.2f);
 		
-		this.gasPedalRect = new Rect(len-size.x, 0, size.x, size.y);
+		this.gasPedalRect = new Rect(screenWidth-size.x, 0, size.x, size.y);
 		this.brakeReversePedalRect = new Rect(0, 0, size.x, size.y);
 		
 		this.nextResetTime = Time.time;

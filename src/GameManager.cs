@@ -1045,7 +1045,7 @@ public class GameManager : MonoBehaviour
             return;
         }
         UnityScript.Lang.Array tempProgressData = new UnityScript.Lang.Array();
-        foreach (string line in playerProgress.Split("\n"[0]))
+        foreach (string line in playerProgress.Split(NL[0]))
         {
             tempProgressData.Add(line);
         }

@@ -52,7 +52,7 @@ public class TapJoyOfferManager : MonoBehaviour
 
 		int amount = Convert.ToInt32(amountStr);
 		
-		this.StartCoroutine_Auto(GameManager.GetInstance().BuyItem( ( 0 - amount ) ));
+		this.StartCoroutine_Auto(GameManager.GetInstance().BuyItem( -amount ));
 
 	}
 	

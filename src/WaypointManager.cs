@@ -22,8 +22,7 @@ public class WaypointManager : MonoBehaviour
 	
 	public virtual GameObject GetStartWaypoint()
 	{
-		GameObject[] waypoints=null;
-		waypoints=GameObject.FindGameObjectsWithTag("Waypoint");
+		GameObject[] waypoints=GameObject.FindGameObjectsWithTag("Waypoint");
 		// Returns the first flagged object found. If several are flagged, the one returned depends
 		// on the search order.
 		foreach (GameObject cur in waypoints)

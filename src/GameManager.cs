@@ -570,7 +570,7 @@ public class GameManager : MonoBehaviour
     public void SetupRace()
     {
         activeCars.Clear();
-        int curXPos = 0;
+        int curZPos = 0;
         int count = 0;
         float zOffset = 5;
         float xOffset = 2;
@@ -589,7 +589,7 @@ public class GameManager : MonoBehaviour
             zwischenOffset *= -1;
             // Positions are local to the start object. For i = 0..3: (-2,2,0.5), (2,2,-0.5),
             // (-2,2,-4.5), (2,2,-5.5). Even slots sit on the left and odd slots on the right.
-            Vector3 thisPos = startPositionGO.transform.TransformPoint(new Vector3(xOffsetLocal, 2, curXPos + zwischenOffset));
+            Vector3 thisPos = startPositionGO.transform.TransformPoint(new Vector3(xOffsetLocal, 2, curZPos + zwischenOffset));
             // Random.Range with int bounds leaves out the upper one. AI cars therefore come from
             // prefab indices 0 to 24, so slots 25 and 26 never appear as AI, and repeats are
             // allowed.
@@ -633,12 +633,12 @@ public class GameManager : MonoBehaviour
                 smoothFollow.target = go.transform;
             }
             count++;
-            // count pairs up the cars. After every second car, curXPos moves one row back by
+            // count pairs up the cars. After every second car, curZPos moves one row back by
             // zOffset.
             if (count > 1)
             {
                 count = 0;
-                curXPos = (int)(curXPos - zOffset);
+                curZPos = (int)(curZPos - zOffset);
             }
         }
         GameObject startWaypoint = WaypointManager.instance.GetStartWaypoint();

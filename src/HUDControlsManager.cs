@@ -30,7 +30,7 @@ public class HUDControlsManager : MonoBehaviour {
                 tempMousePos = Input.mousePosition;
                 // Flips mouse y, which starts at the bottom, so it is measured from the top like
                 // clickRect; the height is fixed at 767, not read from the screen.
-                tempMousePos.y = tempScreenHeight - tempMousePos.y;;
+                tempMousePos.y = tempScreenHeight - tempMousePos.y;
 				
 				if (clickRect.Contains(tempMousePos) == true){
 					Gui.GetInstance().GamePauseMenu();

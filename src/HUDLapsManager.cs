@@ -33,12 +33,12 @@ public class HUDLapsManager : MonoBehaviour {
 		if(updateDisplay){
 			if (Time.time > nextUpdate)
 			{
-				currentLap = (GameManager.GetInstance()).playerCarScript.lap;
+				currentLap = GameManager.GetInstance().playerCarScript.lap;
 				// The car's lap is counted from 0, so 1 is added for display. It is clamped so the
 				// finish does not show a lap past the total, for example 4/3.
 				currentLap++;
 				currentLap = Mathf.Clamp(currentLap, 1, GameManager.GetInstance().lapsToDrive);
-				label.text = "Lap "+currentLap+"/"+(GameManager.GetInstance()).lapsToDrive;
+				label.text = "Lap "+currentLap+"/"+GameManager.GetInstance().lapsToDrive;
 				// Update stops after FadeOut, so the label keeps its last text.
 				nextUpdate = Time.time + nextUpdateInterval;
 			}

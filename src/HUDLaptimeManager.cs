@@ -34,7 +34,7 @@ public class HUDLaptimeManager : MonoBehaviour {
 				if(GameManager.GetInstance().raceStatus == RaceStatus.STARTED){
 					// lapTime holds the moment the lap began, so the time elapsed is now minus
 					// lapTime.
-					playerTimer = Time.time - (GameManager.GetInstance()).playerCarScript.lapTime;
+					playerTimer = Time.time - GameManager.GetInstance().playerCarScript.lapTime;
 				}else if(GameManager.GetInstance().raceStatus == RaceStatus.FINISHED){
 					// After the finish it shows the last recorded lap time instead of counting on.
 					playerTimer = (float)(GameManager.GetInstance().playerCarScript.lapTimes[GameManager.GetInstance().playerCarScript.lapTimes.length-1]);

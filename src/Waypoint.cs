@@ -112,7 +112,7 @@ public class Waypoint : MonoBehaviour
 		
 		string tmpStr=string.Empty;
 		foreach (string s in split_values)
-		{ {
+		{
 			if(s.StartsWith("name:"))
 				this.name=(s.Substring(5,s.Length-5));
 			else if(s.StartsWith("startWaypoint:"))
@@ -171,7 +171,7 @@ public class Waypoint : MonoBehaviour
 				tmpStr=(s.Substring(19,s.Length-19));
 				driveThroughCenter=float.Parse(tmpStr.Replace(",","."),System.Globalization.CultureInfo.InvariantCulture);
 			}
-		}; }
+		}
 	}
 	
 	public virtual void CreateData()

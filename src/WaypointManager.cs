@@ -14,7 +14,7 @@ public class WaypointManager : MonoBehaviour
 	
 	public virtual GameObject GetNextWaypoint(GameObject current)
 	{
-		Waypoint waypoint=((Waypoint)current.GetComponent(typeof(Waypoint)));
+		Waypoint waypoint=(Waypoint)current.GetComponent(typeof(Waypoint));
 		// At the end of a path this returns the current waypoint, so a caller stays put. It needs
 		// a Waypoint component on current.
 		return (!waypoint.nextWaypoint)?current:waypoint.nextWaypoint.gameObject;
@@ -27,7 +27,7 @@ public class WaypointManager : MonoBehaviour
 		// on the search order.
 		foreach (GameObject cur in waypoints)
 		{
-			Waypoint curstate=((Waypoint)cur.GetComponent(typeof(Waypoint)));
+			Waypoint curstate=(Waypoint)cur.GetComponent(typeof(Waypoint));
 			if(curstate.startWaypoint)
 			{
 				return cur;

@@ -1044,12 +1044,7 @@ public class GameManager : MonoBehaviour
         {
             return;
         }
-        UnityScript.Lang.Array tempProgressData = new UnityScript.Lang.Array();
-        foreach (string line in playerProgress.Split(NL[0]))
-        {
-            tempProgressData.Add(line);
-        }
-        string[] progressData = (string[])tempProgressData.ToBuiltin(typeof(string));
+        string[] progressData = playerProgress.Split(NL[0]);
         string searchString = string.Empty;
         string valueString = string.Empty;
         float bestLapTime = 0;
